@@ -375,6 +375,8 @@ namespace HolyBlade.Enemies
                     splitPartBleedingDuration);
             }
 
+            spawnedSplitPieces = spawnedSplitPieces || (spawnPrototypePieces && SpawnFallbackSplitPieces(center, cutNormal, cutUp));
+
             // The original body is hidden only when the splitter produced pieces; otherwise it
             // falls as a ragdoll with no upward push so a kill never leaves an invisible corpse.
             if (spawnedSplitPieces)

@@ -1,0 +1,10 @@
+namespace HolyBlade.Combat
+{
+    /// <summary>
+    /// Кому засчитывается убийство.
+    /// </summary>
+    public enum KillCreditOwner
+    {
+        Галахад
+    }
+}
