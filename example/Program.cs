@@ -231,7 +231,8 @@ namespace HolyBlade.Example
                     Console.WriteLine($"  t={Time.time:F2} курсор: visible={Cursor.visible} lockState={Cursor.lockState}");
                     foreach (var go in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None))
                     {
-                        var components = go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name);
+                        var components = go.GetComponents<Component>().Where(c => !(c is Transform))
+                            .Select(c => c is Animator animator && animator.CurrentState != null ? $"Animator({animator.CurrentState})" : c.GetType().Name);
                         Console.WriteLine($"  {go.name} {go.transform.position}: {string.Join(", ", components)}");
                     }
 
