@@ -4,13 +4,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Float = 1, Bool = 4, Trigger = 9 }
 
     public sealed class AnimatorControllerParameter
     {
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     public sealed class Animator : Behaviour
@@ -84,8 +83,5 @@ namespace UnityEngine
             var state = FindState(stateHashName);
             if (state != null) CurrentState = state;
         }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1) => CrossFadeInFixedTime(stateName, normalizedTransitionDuration, layer);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1) => CrossFadeInFixedTime(stateHashName, normalizedTransitionDuration, layer);
     }
 }

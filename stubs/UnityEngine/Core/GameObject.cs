@@ -5,14 +5,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Cube = 3 }
 
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfField = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -23,7 +21,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => activeSelfField && (transform.parentRef == null || transform.parentRef.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold }
+    public enum TextAnchor { UpperLeft, MiddleCenter = 4 }
 
     public static class GUI
     {
@@ -12,16 +12,15 @@ namespace UnityEngine
         static GUISkin skinField;
 
         public static Color color { get; set; } = Color.white;
-        public static GUISkin skin { get => skinField ??= new GUISkin(); set => skinField = value; }
+        public static GUISkin skin { get => skinField ??= new GUISkin(); }
 
-        public static void Label(Rect position, string text) => Label(position, text, skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => pass?.Add(new GuiDrawCall(position, text, null, color));
         public static void DrawTexture(Rect position, Texture image) => pass?.Add(new GuiDrawCall(position, null, image, color));
     }
 
     public sealed class GUISkin
     {
-        public GUIStyle label { get; set; } = new GUIStyle();
+        public GUIStyle label { get; } = new GUIStyle();
     }
 
     public sealed class GUIStyleState

@@ -7,7 +7,6 @@ namespace UnityEngine.InputSystem
 
         public bool isPressed => pressed;
         public bool wasPressedThisFrame => pressed && !pressedLastFrame;
-        public bool wasReleasedThisFrame => !pressed && pressedLastFrame;
 
         public void SetPressed(bool value) => pressed = value;
         internal void TakeEdge() => pressedLastFrame = pressed;

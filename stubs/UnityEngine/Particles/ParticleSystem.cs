@@ -1,14 +1,12 @@
 // Stand-in for the Unity engine: ParticleSystem and its modules (state only; nothing is emitted or drawn).
-using System;
-
 namespace UnityEngine
 {
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 8, Circle = 10, Donut = 17, Rectangle = 18 }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemShapeType { Sphere = 0, Cone = 4, Circle = 10 }
+    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard }
+    public enum ParticleSystemSimulationSpace { Local, World }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
+    public enum ParticleSystemCurveMode { Constant, Curve, TwoConstants = 3 }
+    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors }
 
     public sealed class ParticleSystem : Component
     {
@@ -19,7 +17,6 @@ namespace UnityEngine
         internal MinMaxGradient startColor = Color.white;
         internal ParticleSystemSimulationSpace simulationSpace;
         internal int maxParticles = 1000;
-        internal bool emissionEnabled = true;
         internal MinMaxCurve rateOverTime = 10f;
         internal Burst[] bursts = new Burst[0];
         internal bool shapeEnabled = true;
@@ -76,17 +73,8 @@ namespace UnityEngine
         {
             readonly ParticleSystem s;
             internal EmissionModule(ParticleSystem system) { s = system; }
-            public bool enabled { get => s.emissionEnabled; set => s.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => s.rateOverTime; set => s.rateOverTime = value; }
-            public int burstCount => s.bursts.Length;
             public void SetBursts(Burst[] bursts) => s.bursts = (Burst[])bursts.Clone();
-
-            public int GetBursts(Burst[] bursts)
-            {
-                int n = Math.Min(bursts.Length, s.bursts.Length);
-                Array.Copy(s.bursts, bursts, n);
-                return n;
-            }
         }
 
         public struct ShapeModule
@@ -153,7 +141,6 @@ namespace UnityEngine
             public ParticleSystemGradientMode mode { get; set; }
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
-            public Color color { get => colorMax; set => colorMax = value; }
             public Gradient gradient { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);

@@ -3,17 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
+    public enum RigidbodyInterpolation { None, Interpolate }
+    public enum CollisionDetectionMode { Discrete, ContinuousDynamic = 2, ContinuousSpeculative }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
-        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112,
-        FreezeAll = 126
+        None = 0
     }
 
     public sealed class Rigidbody : Component
@@ -25,8 +22,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public RigidbodyConstraints constraints { get; set; }
@@ -65,6 +61,6 @@ namespace UnityEngine
     // Never sent: the stand-in simulates no contacts.
     public class Collision
     {
-        public Vector3 relativeVelocity { get; internal set; }
+        public Vector3 relativeVelocity { get; }
     }
 }

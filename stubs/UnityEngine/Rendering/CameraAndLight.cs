@@ -3,8 +3,7 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float fieldOfView { get; } = 60f;
 
         public static Camera main
         {
@@ -27,7 +26,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightType { Point = 2 }
 
     public sealed class Light : Behaviour
     {

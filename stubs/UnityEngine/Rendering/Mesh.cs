@@ -107,7 +107,6 @@ namespace UnityEngine
                 else if (!ReferenceEquals(sharedMesh.owner, this)) sharedMesh = new Mesh(sharedMesh) { name = sharedMesh.name + " Instance", owner = this };
                 return sharedMesh;
             }
-            set => sharedMesh = value;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace UnityEngine
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = (Material[])value.Clone(); }
 
         // Per-renderer copies of the materials, made on first use.
-        public Material material { get => Own(0); set => sharedMaterial = value; }
+        public Material material { get => Own(0); }
 
         public Material[] materials
         {
@@ -30,7 +30,6 @@ namespace UnityEngine
                 for (int i = 0; i < mats.Length; i++) Own(i);
                 return (Material[])mats.Clone();
             }
-            set => sharedMaterials = value;
         }
 
         Material Own(int i)
@@ -61,7 +60,7 @@ namespace UnityEngine
 
     public sealed class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh { get; }
         internal override Mesh BoundsMesh => sharedMesh;
 
         // The stand-in poses nothing, so the baked mesh is the shared mesh as it is.

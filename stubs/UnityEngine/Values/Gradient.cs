@@ -49,49 +49,5 @@ namespace UnityEngine
             this.colorKeys = colorKeys;
             this.alphaKeys = alphaKeys;
         }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            int n = m_ColorKeys.Length;
-            if (n > 0)
-            {
-                if (time <= m_ColorKeys[0].time) c = m_ColorKeys[0].color;
-                else if (time >= m_ColorKeys[n - 1].time) c = m_ColorKeys[n - 1].color;
-                else
-                {
-                    for (int i = 1; i < n; i++)
-                    {
-                        if (time > m_ColorKeys[i].time) continue;
-                        GradientColorKey k0 = m_ColorKeys[i - 1], k1 = m_ColorKeys[i];
-                        float span = k1.time - k0.time;
-                        c = Color.LerpUnclamped(k0.color, k1.color, span > 0f ? (time - k0.time) / span : 1f);
-                        break;
-                    }
-                }
-            }
-
-            float alpha = 1f;
-            int m = m_AlphaKeys.Length;
-            if (m > 0)
-            {
-                if (time <= m_AlphaKeys[0].time) alpha = m_AlphaKeys[0].alpha;
-                else if (time >= m_AlphaKeys[m - 1].time) alpha = m_AlphaKeys[m - 1].alpha;
-                else
-                {
-                    for (int i = 1; i < m; i++)
-                    {
-                        if (time > m_AlphaKeys[i].time) continue;
-                        GradientAlphaKey k0 = m_AlphaKeys[i - 1], k1 = m_AlphaKeys[i];
-                        float span = k1.time - k0.time;
-                        alpha = Mathf.LerpUnclamped(k0.alpha, k1.alpha, span > 0f ? (time - k0.time) / span : 1f);
-                        break;
-                    }
-                }
-            }
-
-            c.a = alpha;
-            return c;
-        }
     }
 }
