@@ -92,8 +92,8 @@ namespace HolyBlade.Enemies
 
         public bool EnableRagdoll(Transform attacker, float impulse, float upImpulse)
         {
-            var root = rigRoot != null ? rigRoot : transform;
-            if (FindChildRecursive(root, BoneNames[0]) == null)
+            var rig = (rigRoot != null ? rigRoot : transform).GetComponentsInChildren<Transform>(true);
+            if (System.Array.Find(rig, t => t.name == BoneNames[0]) == null)
             {
                 return false;
             }
@@ -101,7 +101,7 @@ namespace HolyBlade.Enemies
             var bones = new List<Transform>(BoneNames.Length);
             for (var i = 0; i < BoneNames.Length; i++)
             {
-                var bone = FindChildRecursive(root, BoneNames[i]);
+                var bone = System.Array.Find(rig, t => t.name == BoneNames[i]);
                 if (bone != null)
                 {
                     bones.Add(bone);
@@ -209,26 +209,6 @@ namespace HolyBlade.Enemies
                 if (bones.Contains(parent))
                 {
                     return parent;
-                }
-            }
-
-            return null;
-        }
-
-        private static Transform FindChildRecursive(Transform root, string childName)
-        {
-            for (var i = 0; i < root.childCount; i++)
-            {
-                var child = root.GetChild(i);
-                if (child.name == childName)
-                {
-                    return child;
-                }
-
-                var found = FindChildRecursive(child, childName);
-                if (found != null)
-                {
-                    return found;
                 }
             }
 
