@@ -1,11 +1,8 @@
 // Stand-in for the Unity engine: EngineHost, the host's side (scene load, frame loop, OnGUI pass, focus, clearing).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using UnityEngine.InputSystem;
 
 namespace UnityEngine
@@ -34,35 +31,17 @@ namespace UnityEngine
         internal static bool building;
         static double time, unscaledTime;
 
-        // Runs every static [RuntimeInitializeOnLoadMethod(AfterSceneLoad)] method of the assemblies that use the engine:
-        // the loaded ones, those they reference and those beside the application, as the player loads all its scripts.
+        // Runs every static [RuntimeInitializeOnLoadMethod(AfterSceneLoad)] method of the loaded assemblies that use the engine.
         public static void LoadScene()
         {
             var engine = typeof(Object).Assembly;
-            string engineName = engine.GetName().Name;
-            var seen = new HashSet<Assembly>();
-            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
-            foreach (var path in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-            {
-                try
-                {
-                    using var pe = new PEReader(File.OpenRead(path));
-                    var md = pe.GetMetadataReader();
-                    if (md.AssemblyReferences.Any(r => md.GetString(md.GetAssemblyReference(r).Name) == engineName))
-                        queue.Enqueue(Assembly.Load(AssemblyName.GetAssemblyName(path)));
-                }
-                catch (Exception) { }
-            }
             var methods = new List<MethodInfo>();
-            while (queue.Count > 0)
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                var assembly = queue.Dequeue();
                 Type[] types;
                 try
                 {
-                    if (!seen.Add(assembly) || (assembly != engine && !assembly.GetReferencedAssemblies().Any(r => r.Name == engineName))) continue;
-                    foreach (var reference in assembly.GetReferencedAssemblies())
-                        try { queue.Enqueue(Assembly.Load(reference)); } catch (Exception) { }
+                    if (assembly != engine && !assembly.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name)) continue;
                     types = assembly.GetTypes();
                 }
                 catch (Exception) { continue; }
