@@ -26,7 +26,6 @@ namespace UnityEngine
     public static class EngineHost
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<Object> kept = new List<Object>();
         static readonly List<(Object obj, double due)> pending = new List<(Object, double)>();
         internal static bool building;
         static double time, unscaledTime;
@@ -103,7 +102,6 @@ namespace UnityEngine
         {
             while (objects.Count > 0) DestroyNow(objects[0].transform.root.gameObject);
             pending.Clear();
-            kept.Clear();
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
             Time.timeScale = 1f;

@@ -38,7 +38,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         public static void Destroy(Object obj, float t = 0f) => EngineHost.ScheduleDestroy(obj, t);
-        public static void DontDestroyOnLoad(Object target) => EngineHost.kept.Add(target);
+        // The stand-in loads one scene only, so there is nothing to keep the object across.
+        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindFirstObjectByType<T>() where T : Object => EngineHost.Live<T>().FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
