@@ -59,7 +59,6 @@ namespace UnityEngine
             time += Time.deltaTime;
             unscaledTime += deltaTime;
             Time.time = (float)time;
-            Time.unscaledTime = (float)unscaledTime;
 
             var behaviours = LiveBehaviours();
             foreach (var b in behaviours)
@@ -68,7 +67,7 @@ namespace UnityEngine
                 if (b.live && b.started) b.Call(MonoBehaviour.Update);
             foreach (var b in behaviours)
                 if (b.live && b.started) b.Call(MonoBehaviour.LateUpdate);
-            DestroyDue(false);
+            DestroyDue();
             Keyboard.current?.TakeEdges();
             Mouse.current?.TakeEdges();
         }
@@ -162,14 +161,14 @@ namespace UnityEngine
             pending.Add((obj, t <= 0f ? double.NegativeInfinity : time + t));
         }
 
-        static void DestroyDue(bool all)
+        static void DestroyDue()
         {
             for (bool any = true; any;)
             {
                 any = false;
                 for (int i = 0; i < pending.Count; i++)
                 {
-                    if (!all && pending[i].due > time + 1e-6) continue;
+                    if (pending[i].due > time + 1e-6) continue;
                     var obj = pending[i].obj;
                     pending.RemoveAt(i--);
                     any = true;

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -27,7 +27,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
 
         static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
-        public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b)
         {
             if (ReferenceEquals(a, b)) return true;
@@ -42,19 +41,14 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindFirstObjectByType<T>() where T : Object => EngineHost.Live<T>().FirstOrDefault();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            var list = EngineHost.Live<T>().ToList();
-            if (sortMode == FindObjectsSortMode.InstanceID) list.Sort((a, b) => a.id.CompareTo(b.id));
-            return list.ToArray();
-        }
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => EngineHost.Live<T>().ToArray();
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, position, rotation);
 
         // Copies the GameObject hierarchy with its components, remapping references into the copied hierarchy,
         // places the copy, then wakes it (Awake/OnEnable) like Unity does.
-        static T Clone<T>(T original, Transform parent, bool placed, Vector3 position, Quaternion rotation) where T : Object
+        static T Clone<T>(T original, Transform parent, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (ReferenceEquals(src, null)) throw new NotSupportedException("The stand-in instantiates GameObjects and components only.");
@@ -68,9 +62,9 @@ namespace UnityEngine
                     if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
                 copy.name = src.name + "(Clone)";
                 Transform t = copy.transform;
-                if (!placed && parent == null) { t.localPosition = src.transform.position; t.localRotation = src.transform.rotation; }
                 if (parent != null) t.SetParent(parent, false);
-                if (placed) { t.position = position; t.rotation = rotation; }
+                t.position = position;
+                t.rotation = rotation;
             }
             finally { EngineHost.building = false; }
             EngineHost.RefreshTree(copy);

@@ -23,13 +23,10 @@ namespace UnityEngine.InputSystem
         public KeyControl sKey { get; } = new KeyControl();
         public KeyControl dKey { get; } = new KeyControl();
         public KeyControl qKey { get; } = new KeyControl();
-        public KeyControl spaceKey { get; } = new KeyControl();
-        public KeyControl leftShiftKey { get; } = new KeyControl();
-        public KeyControl escapeKey { get; } = new KeyControl();
 
         internal void TakeEdges()
         {
-            foreach (var key in new[] { wKey, aKey, sKey, dKey, qKey, spaceKey, leftShiftKey, escapeKey }) key.TakeEdge();
+            foreach (var key in new[] { wKey, aKey, sKey, dKey, qKey }) key.TakeEdge();
         }
     }
 
@@ -38,12 +35,7 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; set; } = new Mouse();
 
         public ButtonControl leftButton { get; } = new ButtonControl();
-        public ButtonControl rightButton { get; } = new ButtonControl();
 
-        internal void TakeEdges()
-        {
-            leftButton.TakeEdge();
-            rightButton.TakeEdge();
-        }
+        internal void TakeEdges() => leftButton.TakeEdge();
     }
 }

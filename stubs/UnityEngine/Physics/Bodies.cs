@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
+    public enum ForceMode { Impulse = 1 }
     public enum RigidbodyInterpolation { None, Interpolate }
     public enum CollisionDetectionMode { Discrete, ContinuousDynamic = 2, ContinuousSpeculative }
 
@@ -15,40 +15,21 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
-        const float FixedDeltaTime = 0.02f;
-
         public float mass { get; set; } = 1f;
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
-        public bool isKinematic { get; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (!isKinematic) linearVelocity += Change(force, mode);
-        }
+        // ForceMode.Impulse, the one mode the game uses: the velocity changes by force / mass.
+        public void AddForce(Vector3 force, ForceMode mode) => linearVelocity += force / mass;
 
         // The inertia tensor is taken as the mass.
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (!isKinematic) angularVelocity += Change(torque, mode);
-        }
-
-        Vector3 Change(Vector3 v, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: return v * FixedDeltaTime / mass;
-                case ForceMode.Acceleration: return v * FixedDeltaTime;
-                case ForceMode.Impulse: return v / mass;
-                default: return v;
-            }
-        }
+        public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += torque / mass;
     }
 
     public class Joint : Component

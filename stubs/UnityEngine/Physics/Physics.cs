@@ -21,13 +21,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5, AllLayers = -1;
         static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
-        internal static void Reset()
-        {
-            ignored.Clear();
-            gravity = new Vector3(0f, -9.81f, 0f);
-        }
+        internal static void Reset() => ignored.Clear();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {

@@ -77,7 +77,7 @@ namespace UnityEngine
         {
             get
             {
-                if (cube) return cube;
+                if (cube != null) return cube;
                 var v = new List<Vector3>();
                 var uv = new List<Vector2>();
                 var t = new List<int>();

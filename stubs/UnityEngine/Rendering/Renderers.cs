@@ -60,7 +60,7 @@ namespace UnityEngine
 
     public sealed class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; }
+        public Mesh sharedMesh { get; set; }
         internal override Mesh BoundsMesh => sharedMesh;
 
         // The stand-in poses nothing, so the baked mesh is the shared mesh as it is.

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AnimationCurve and Keyframe (piecewise linear between keys).
+// Stand-in for the Unity engine: AnimationCurve and Keyframe (the keys are kept, sorted by time).
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Random (one shared generator; InitState seeds it).
+// Stand-in for the Unity engine: Random (one shared generator).
 namespace UnityEngine
 {
     public static class Random
