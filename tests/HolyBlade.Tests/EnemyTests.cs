@@ -88,13 +88,11 @@ namespace HolyBlade.Tests
             Assert.True(demon.IsAlive && demon.IsWaitingForExecution);
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void Death_RagdollsTheRigElseOneRigidbodyFalls_WithBloodAndKillCredit(bool withRig)
+        [Fact]
+        public void Death_RagdollsTheRigElseOneRigidbodyFalls_WithBloodAndKillCredit()
         {
-            var demon = FightScene.CreateDemon("Демон", new Vector3(0f, 0f, 3f), withRig);
-            var other = FightScene.CreateDemon("Второй", new Vector3(2f, 0f, 3f), withRig: false);
+            var demon = FightScene.CreateDemon("Демон", new Vector3(0f, 0f, 3f), withRig: true);
+            var other = FightScene.CreateDemon("Второй", new Vector3(0f, 0f, 5f), withRig: false);
 
             var log = CaptureLog(() =>
             {
@@ -102,23 +100,27 @@ namespace HolyBlade.Tests
                 other.ReceiveAreaDamage(100f, attacker, canEnterExecutionState: false);
             });
 
-            Assert.False(demon.IsAlive);
-            Assert.False(demon.GetComponent<DemonAIController>().enabled);
-            Assert.False(demon.GetComponentInChildren<Animator>().enabled);
-            var bodies = demon.GetComponentsInChildren<Rigidbody>();
-            Assert.Equal(withRig ? 12 : 1, bodies.Length);
-            Assert.Equal(withRig ? 11 : 0, demon.GetComponentsInChildren<CharacterJoint>().Length);
-            Assert.Equal(!withRig, demon.GetComponent<Rigidbody>() != null);
-            Assert.All(bodies, body => Assert.True(body.linearVelocity.z > 0.5f && Mathf.Abs(body.linearVelocity.x) < 0.01f));
-            if (withRig)
+            foreach (var dead in new[] { demon, other })
             {
-                Assert.Equal(20f, bodies.Sum(body => body.mass), 3);
-                Assert.All(bodies, body => Assert.True(body.linearVelocity.y > 0f));
-                Assert.IsType<SphereCollider>(Named("CC_Base_Head").Single().GetComponent<Collider>());
-                var calf = Named("CC_Base_L_Calf").Single();
-                Assert.Same(Named("CC_Base_L_Thigh").Single().GetComponent<Rigidbody>(), calf.GetComponent<CharacterJoint>().connectedBody);
-                Assert.Equal(1, calf.GetComponent<CapsuleCollider>().direction);
+                Assert.False(dead.IsAlive);
+                Assert.False(dead.GetComponent<DemonAIController>().enabled);
+                Assert.False(dead.GetComponentInChildren<Animator>().enabled);
+                Assert.False(dead.transform.Find("Модель/Тело").GetComponent<Collider>().enabled);
+                Assert.All(dead.GetComponentsInChildren<Rigidbody>(), body => Assert.True(body.linearVelocity.z > 0.5f && Mathf.Abs(body.linearVelocity.x) < 0.01f));
             }
+
+            var bodies = demon.GetComponentsInChildren<Rigidbody>();
+            Assert.Equal(12, bodies.Length);
+            Assert.Equal(11, demon.GetComponentsInChildren<CharacterJoint>().Length);
+            Assert.Null(demon.GetComponent<Rigidbody>());
+            Assert.Equal(20f, bodies.Sum(body => body.mass), 3);
+            Assert.All(bodies, body => Assert.True(body.linearVelocity.y > 0f));
+            Assert.IsType<SphereCollider>(Named("CC_Base_Head").Single().GetComponent<Collider>());
+            var calf = Named("CC_Base_L_Calf").Single();
+            Assert.Same(Named("CC_Base_L_Thigh").Single().GetComponent<Rigidbody>(), calf.GetComponent<CharacterJoint>().connectedBody);
+            Assert.Equal(1, calf.GetComponent<CapsuleCollider>().direction);
+            Assert.Same(other.GetComponent<Rigidbody>(), other.GetComponentsInChildren<Rigidbody>().Single());
+            Assert.Empty(other.GetComponentsInChildren<CharacterJoint>());
 
             Assert.NotEmpty(Named("Лужа_Крови_Частицы"));
 
@@ -161,11 +163,14 @@ namespace HolyBlade.Tests
         }
 
         [Fact]
-        public void Demon_ShakesOffAHitThenApproachesAndHurtsThePlayerOncePerAttack()
+        public void Demon_ShakesOffAHitApproachesAndHurtsThePlayerOncePerAttackThenAgainAfterThePause()
         {
             EngineHost.Run(1.5f);
             var player = FightScene.CreatePlayer(Vector3.zero).GetComponent<PlayerHealth>();
             var demon = FightScene.CreateDemon("Демон", new Vector3(0f, 0f, 4f), withRig: false);
+            var animator = demon.GetComponentInChildren<Animator>();
+            FightScene.SetField(demon.GetComponent<DemonAIController>(), "minGlobalPause", 1.8f);
+            FightScene.SetField(demon.GetComponent<DemonAIController>(), "maxGlobalPause", 1.8f);
 
             demon.ReceiveAttack(Hit(10f), attacker);
             EngineHost.Run(0.4f);
@@ -174,7 +179,19 @@ namespace HolyBlade.Tests
             EngineHost.Run(2f);
             Assert.Equal(1.6f, demon.transform.position.z, 3);
             Assert.True(Vector3.Angle(demon.transform.forward, Vector3.back) < 1f);
-            Assert.True(demon.GetComponentInChildren<Animator>().IsTriggerSet("Attack_01"));
+            Assert.True(animator.IsTriggerSet("Attack_01"));
+            Assert.Equal(0.88f, player.Normalized, 3);
+
+            // The animator takes the trigger; the attack ends at 1.2 s, the next starts after the 1.8 s pause.
+            animator.ResetTrigger("Attack_01");
+            EngineHost.Run(0.8f);
+            Assert.False(animator.IsTriggerSet("Attack_01"));
+            EngineHost.Run(0.3f);
+            Assert.True(animator.IsTriggerSet("Attack_01"));
+
+            // Stepped beyond the reach before the hit moment: the swing misses.
+            player.transform.position = new Vector3(0f, 0f, -1f);
+            EngineHost.Run(0.6f);
             Assert.Equal(0.88f, player.Normalized, 3);
         }
 
@@ -196,9 +213,10 @@ namespace HolyBlade.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void AttackSlot_IsFreedWhenTheAttackerIsHitOrKilled(bool kill)
+        [InlineData(10f, false)]
+        [InlineData(80f, false)]
+        [InlineData(0f, true)]
+        public void AttackSlot_IsFreedWhenTheAttackerIsHitStunnedOrKilled(float damage, bool kill)
         {
             EngineHost.Run(1.5f);
             var player = FightScene.CreatePlayer(Vector3.zero).GetComponent<PlayerHealth>();
@@ -208,13 +226,17 @@ namespace HolyBlade.Tests
             var second = demons.Single(d => d != first);
 
             // The finisher kills without the hit interrupt, so only the AI's own release frees the slot.
-            first.ReceiveAttack(kill ? Hit(0f, kind: PlayerAttackKind.VerticalTopDown) : Hit(10f), attacker);
+            first.ReceiveAttack(Hit(damage, kind: kill ? PlayerAttackKind.VerticalTopDown : PlayerAttackKind.Normal), attacker);
             Assert.False(IsAttacking(first));
             EngineHost.Step();
             Assert.True(IsAttacking(second));
 
             EngineHost.Run(0.6f);
             Assert.Equal(0.88f, player.Normalized, 3);
+
+            // The second's attack ends and frees the slot; a demon waiting for execution takes none.
+            EngineHost.Run(0.7f);
+            Assert.Equal(damage == 10f, IsAttacking(first));
         }
 
         [Fact]
@@ -224,11 +246,17 @@ namespace HolyBlade.Tests
             var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
             body.transform.position = new Vector3(0f, 1f, 0f);
             var prefab = new GameObject("Префаб_Лужи").AddComponent<ParticleSystem>();
+            var bloodPrefab = new GameObject("Префаб_Крови").AddComponent<ParticleSystem>();
+            var main = bloodPrefab.main;
+            main.duration = 1f;
+            main.startLifetime = new ParticleSystem.MinMaxCurve(2f, 4f);
 
             BloodFxSpawner.SpawnBloodBurst(null, new Vector3(0f, 1f, -0.5f), Vector3.back, 1f);
             BloodFxSpawner.SpawnBloodBleeding(null, body.transform, new Vector3(0.2f, 1.1f, -2f), Vector3.back, 1f, 2f);
             BloodFxSpawner.SpawnBloodPuddle(null, new Vector3(0f, 1.6f, 0f), 1f, 5f);
             BloodFxSpawner.SpawnBloodPuddle(prefab, new Vector3(3f, 1f, 0f), 2f, 3f);
+            BloodFxSpawner.SpawnBloodBurst(bloodPrefab, new Vector3(0f, 1f, -0.5f), Vector3.back, 1f);
+            BloodFxSpawner.SpawnBloodBleeding(bloodPrefab, body.transform, new Vector3(0.2f, 1.1f, -2f), Vector3.back, 1f, 3.2f);
 
             var bleeding = Named("Кровотечение_Демона").Single();
             Assert.Same(body.transform, bleeding.transform.parent);
@@ -237,19 +265,28 @@ namespace HolyBlade.Tests
             var copy = Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None).Single(p => p.name.StartsWith("Префаб_Лужи") && p != prefab);
             Assert.Equal(new Vector3(3f, 0.012f, 0f), copy.transform.position, new VectorComparer());
             Assert.Equal(Vector3.one * 2f, copy.transform.localScale);
+            // The burst's copy lives the prefab's duration and longest start lifetime (1 + 4 + 0.25 s), the bleeding's its 3.2 s.
+            var bloodCopies = Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None).Where(p => p.name == "Префаб_Крови(Clone)").ToArray();
+            var burstCopy = bloodCopies.Single(p => p.transform.parent == null);
+            var bleedingCopy = bloodCopies.Single(p => p.transform.parent == body.transform);
 
             EngineHost.Run(3.1f);
             Assert.True(copy == null);
             Assert.NotEmpty(Named("Кровотечение_Демона"));
+            Assert.True(bleedingCopy != null);
             EngineHost.Run(0.2f);
             Assert.Empty(Named("Кровотечение_Демона"));
+            Assert.True(bleedingCopy == null);
             Assert.NotEmpty(Named("Всплеск_Крови_Частицы"));
             EngineHost.Run(0.3f);
             Assert.Empty(Named("Всплеск_Крови_Частицы"));
             Assert.NotEmpty(Named("Лужа_Крови_Частицы"));
             EngineHost.Run(1.5f);
             Assert.Empty(Named("Лужа_Крови_Частицы"));
-            Assert.True(prefab != null);
+            Assert.True(burstCopy != null);
+            EngineHost.Run(0.3f);
+            Assert.True(burstCopy == null);
+            Assert.True(prefab != null && bloodPrefab != null);
         }
 
         [Theory]

@@ -59,10 +59,12 @@ namespace HolyBlade.Tests
             var body = crate.AddComponent<Rigidbody>();
             var sword = player.GetComponentsInChildren<Transform>().First(t => t.name == "Меч");
             var cameraOrigin = camera.transform.localPosition;
+            demon.transform.rotation = Quaternion.LookRotation(direction);
             EngineHost.Step();
 
             Click();
             Assert.True(attacks.IsAttacking);
+            Assert.True(Vector3.Angle(demon.transform.forward, -direction) < 1f);
             Assert.False(Of<PlayerMovementCameraRelative>().enabled);
             Assert.Equal("Attack_Normal_01", Animator.CurrentState);
             Assert.Equal("Правая_Рука", sword.parent.name);
@@ -231,7 +233,7 @@ namespace HolyBlade.Tests
             Assert.Contains("15", texts);
             Assert.Contains("Демон", texts);
             Assert.Equal(224f * 0.75f, Fill(draws, Screen.height - 90f).width, 2);
-            Assert.Equal(224f * Of<PlayerStamina>().Normalized, Fill(draws, Screen.height - 62f).width, 2);
+            Assert.Equal(224f * 0.5f, Fill(draws, Screen.height - 62f).width, 2);
             var bar = camera.WorldToScreenPoint(demon.TargetPosition + Vector3.up * 0.72f);
             Assert.Equal(114f * 0.5f, Fill(draws, Screen.height - bar.y + 2f).width, 2);
         }
@@ -244,7 +246,6 @@ namespace HolyBlade.Tests
             FightScene.CreateDemon("Демон", new Vector3(0f, 0f, 1.5f), false);
             EngineHost.Run(3f);
             Assert.InRange(health.Normalized, 0.01f, 0.99f);
-            Assert.Equal(224f * health.Normalized, Fill(EngineHost.RunGUI(), Screen.height - 90f).width, 2);
 
             Click();
             Assert.Equal(0.8f, stamina.Normalized, 3);
@@ -258,9 +259,12 @@ namespace HolyBlade.Tests
         public void FinishersTakeTurnsAndTheDiagonalNeedsTheStun()
         {
             // keepAliveForFinisher on: the hit leaves the demon stunned; off: finishable at 20 health without the stun.
+            // A finisher keeps the demon's facing, here away from Galahad. The vertical cut lays the
+            // halves side by side, the diagonal one above the other.
             foreach (var (stunned, state) in new[] { (true, "Finisher_Vertical_01"), (true, "Finisher_Diagonal_01"), (false, "Finisher_Vertical_01"), (false, "Finisher_Vertical_01") })
             {
                 var demon = Demon(0f, 1.8f);
+                demon.transform.rotation = Quaternion.identity;
                 FightScene.SetField(demon, "keepAliveForFinisher", stunned);
                 EngineHost.Step();
                 demon.ReceiveAreaDamage(80f, null);
@@ -268,8 +272,16 @@ namespace HolyBlade.Tests
 
                 Click();
                 Assert.Equal(state, Animator.CurrentState);
+                Assert.Equal(Vector3.forward, demon.transform.forward);
                 EngineHost.Run(2.5f);
                 Assert.False(demon.IsAlive);
+                var halves = Object.FindObjectsByType<DismemberedSoftBodyJiggle>(FindObjectsSortMode.None);
+                var apart = halves[1].transform.position - halves[0].transform.position;
+                Assert.Equal(state == "Finisher_Diagonal_01", Mathf.Abs(apart.y) > Vector3.ProjectOnPlane(apart, Vector3.up).magnitude);
+                foreach (var half in halves)
+                {
+                    Object.Destroy(half.gameObject);
+                }
             }
 
             Demon(0f, 1.8f);

@@ -20,7 +20,15 @@ namespace HolyBlade.Tests
             // the line of attack and meets the cube's edges away from their middles.
             var player = FightScene.CreatePlayer(new Vector3(0.6f, 0f, 0f));
             var demon = FightScene.CreateDemon("Демон", new Vector3(0f, 0f, 3f), withRig: true);
-            var bodyRenderers = demon.GetComponentsInChildren<MeshRenderer>();
+            // A skinned part, wider than the body front to back, is cut with the rest.
+            var skinned = new GameObject("Пояс").AddComponent<SkinnedMeshRenderer>();
+            skinned.transform.SetParent(demon.transform.Find("Модель"), false);
+            skinned.transform.localPosition = new Vector3(0f, 1f, 0f);
+            skinned.transform.localScale = new Vector3(0.3f, 0.2f, 0.8f);
+            var torso = demon.transform.Find("Модель/Тело");
+            skinned.sharedMesh = torso.GetComponent<MeshFilter>().sharedMesh;
+            skinned.sharedMaterial = torso.GetComponent<Renderer>().sharedMaterial;
+            var bodyRenderers = demon.GetComponentsInChildren<Renderer>();
             var body = bodyRenderers[0].bounds;
             foreach (var renderer in bodyRenderers)
             {
