@@ -55,7 +55,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
-        internal static Material Default => defaultMaterial ??= new Material(Shader.Find("Standard")) { name = "Default-Material" };
+        internal static Material Default => defaultMaterial != null ? defaultMaterial : defaultMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
     }
 
     public class Texture : Object { }
@@ -64,6 +64,6 @@ namespace UnityEngine
     {
         static Texture2D white;
         Texture2D() { }
-        public static Texture2D whiteTexture => white ??= new Texture2D { name = "UnityWhite" };
+        public static Texture2D whiteTexture => white != null ? white : white = new Texture2D { name = "UnityWhite" };
     }
 }
