@@ -101,10 +101,9 @@ namespace HolyBlade.Enemies
         {
             if (visualRoot == null)
             {
-                // Inactive children are included, so a hidden mesh can still serve as the visual
-                // root.
-                Renderer renderer = GetComponentInChildren<Renderer>(true);
-                visualRoot = renderer != null ? renderer.transform : transform;
+                // The whole demon is the visual root, so an eye mesh beside the body mesh is
+                // searched too.
+                visualRoot = transform;
             }
 
             ResolveEyeAnchorsFromRig();
@@ -154,6 +153,12 @@ namespace HolyBlade.Enemies
                 light.intensity = lightIntensity * pulse;
                 light.range = lightRange;
             }
+        }
+
+        private void OnDestroy()
+        {
+            // The particle material was made here and is used only by this demon's eye effects.
+            Destroy(runtimeParticleMaterial);
         }
 
         private void CacheEyeMaterials()

@@ -78,6 +78,13 @@ namespace HolyBlade.Enemies
                 ApplyWobble(meshes[i]);
         }
 
+        private void OnDestroy()
+        {
+            // The mesh copies made by filter.mesh belong to this piece alone.
+            for (int i = 0; i < meshes.Count; i++)
+                Destroy(meshes[i].Mesh);
+        }
+
         private void OnCollisionEnter(Collision collision)
         {
             AddCollisionImpulse(collision);

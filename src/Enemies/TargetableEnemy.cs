@@ -106,8 +106,9 @@ namespace HolyBlade.Enemies
 
             if (visualRoot == null)
             {
-                var renderer = GetComponentInChildren<Renderer>();
-                visualRoot = renderer != null ? renderer.gameObject : gameObject;
+                // The whole enemy is the visual root, so a mesh beside the first one is cut and
+                // hidden too.
+                visualRoot = gameObject;
             }
 
             if (collidersToDisableOnDeath == null || collidersToDisableOnDeath.Length == 0)
@@ -378,14 +379,18 @@ namespace HolyBlade.Enemies
             spawnedSplitPieces = spawnedSplitPieces || (spawnPrototypePieces && SpawnFallbackSplitPieces(center, cutNormal, cutUp));
 
             // The original body is hidden only when the splitter produced pieces; otherwise it
-            // falls as a ragdoll with no upward push so a kill never leaves an invisible corpse.
+            // falls as a ragdoll with no upward push, or as one rigidbody without a ragdoll, so a
+            // kill never leaves an invisible corpse.
             if (spawnedSplitPieces)
             {
                 HideOriginalVisual();
             }
             else
             {
-                EnableRagdollDeath(attacker, fallImpulse, upImpulse: 0f);
+                if (!EnableRagdollDeath(attacker, fallImpulse, upImpulse: 0f))
+                {
+                    EnableSimpleDeathRigidbody(attacker);
+                }
 
                 SpawnBleeding(attacker, deathBleedingDuration);
             }
@@ -938,11 +943,11 @@ namespace HolyBlade.Enemies
             {
                 // Without bleedingCanKill, bleeding never reaches zero: it stops at 1 while
                 // waiting for execution, and otherwise at the finisher threshold (or 1 when
-                // keepAliveForFinisher is off). With defaults, 2 HP per second from 100 over 4.5 s
-                // leaves 91.
-                minimumHealth = isWaitingForExecution
+                // keepAliveForFinisher is off), or where health already is when lower, so it never
+                // heals. With defaults, 2 HP per second from 100 over 4.5 s leaves 91.
+                minimumHealth = Mathf.Min(currentHealth, isWaitingForExecution
                     ? 1f
-                    : (keepAliveForFinisher ? finisherHealthThreshold : 1f);
+                    : (keepAliveForFinisher ? finisherHealthThreshold : 1f));
             }
 
             currentHealth = Mathf.Max(minimumHealth, currentHealth - bleedingDamagePerSecond * Time.deltaTime);

@@ -316,6 +316,26 @@ namespace HolyBlade.Tests
         }
 
         [Fact]
+        public void WithoutAVisualRoot_TheEyeMeshBesideTheBodyGlowsAndIsCutAndHidden()
+        {
+            var demon = new GameObject("Демон");
+            GameObject.CreatePrimitive(PrimitiveType.Cube).transform.SetParent(demon.transform, false);
+            var head = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<Renderer>();
+            head.transform.SetParent(demon.transform, false);
+            head.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+            head.sharedMaterial = new Material(Shader.Find("Standard")) { name = "M_Eyes_Red_Pbr" };
+            demon.AddComponent<EnemyVerticalMeshSplitter>();
+            var enemy = demon.AddComponent<TargetableEnemy>();
+            demon.AddComponent<DemonEyeEnergyVfx>();
+            EngineHost.Step();
+            Assert.True(head.material.GetColor("_EmissionColor").r > 0.4f);
+
+            enemy.ReceiveAttack(Hit(0f, kind: PlayerAttackKind.VerticalTopDown), attacker);
+            Assert.False(head.enabled);
+            Assert.Equal(2, Object.FindObjectsByType<DismemberedSoftBodyJiggle>(FindObjectsSortMode.None).Length);
+        }
+
+        [Fact]
         public void SoftBody_VerticesLagBehindTheMotionAndSettleBack()
         {
             var piece = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -331,6 +351,10 @@ namespace HolyBlade.Tests
             body.linearVelocity = Vector3.zero;
             EngineHost.Run(3f);
             Assert.All(mesh.vertices.Zip(original), v => Assert.True((v.First - v.Second).magnitude < 0.001f));
+
+            Object.Destroy(piece);
+            EngineHost.Step();
+            Assert.True(mesh == null);
         }
 
         private static AttackDefinition Hit(float damage, bool clamp = true, PlayerAttackKind kind = PlayerAttackKind.Normal)
