@@ -152,9 +152,9 @@ namespace HolyBlade.Combat
             renderer.sortingOrder = 2;
 
             particles.Play();
-            // The root may be destroyed while the longest particles are still fading, because
-            // their lifetime can reach max(1.2, lifetime) while the root lives max(1, lifetime).
-            Object.Destroy(root, Mathf.Max(1f, lifetime));
+            // The root lives as long as the longest particles, max(1.2, lifetime), so none is cut
+            // off while still fading.
+            Object.Destroy(root, Mathf.Max(1.2f, lifetime));
         }
 
         private static Vector3 GetGroundPosition(Vector3 origin)
@@ -302,9 +302,9 @@ namespace HolyBlade.Combat
             ParticleSystem bleed = root.AddComponent<ParticleSystem>();
             ParticleSystem.MainModule main = bleed.main;
             main.duration = Mathf.Max(0.5f, duration);
-            // Looping keeps the bleed going until the root is destroyed. The 1.2-second margin
-            // after the duration lets the last drops fall before that happens.
-            main.loop = true;
+            // Emission stops after the duration. The 1.2-second margin after it lets the last
+            // drops, which live at most 0.95 s, fall before the root is destroyed.
+            main.loop = false;
             main.startLifetime = new ParticleSystem.MinMaxCurve(0.45f, 0.95f);
             main.startSpeed = new ParticleSystem.MinMaxCurve(0.35f * scale, 1.15f * scale);
             main.startSize = new ParticleSystem.MinMaxCurve(0.025f * scale, 0.085f * scale);
