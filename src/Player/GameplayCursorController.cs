@@ -50,7 +50,7 @@ namespace HolyBlade.Player
             // instance's settings stay in force.
             if (instance != null && instance != this)
             {
-                Destroy(gameObject);
+                Destroy(this);
                 return;
             }
 
