@@ -172,7 +172,7 @@ namespace HolyBlade.Combat
             {
                 RaycastHit found = default;
                 bool hasValidSurface = false;
-                float closestGroundHitY = float.PositiveInfinity;
+                float lowestGroundHitY = float.PositiveInfinity;
                 for (int i = 0; i < hits.Length; i++)
                 {
                     RaycastHit hit = hits[i];
@@ -185,11 +185,11 @@ namespace HolyBlade.Combat
 
                     // Keeps the lowest walkable hit, not the first one, so a pool under a body or
                     // a ledge lands on the floor below.
-                    if (!hasValidSurface || hit.point.y < closestGroundHitY)
+                    if (!hasValidSurface || hit.point.y < lowestGroundHitY)
                     {
                         hasValidSurface = true;
                         found = hit;
-                        closestGroundHitY = hit.point.y;
+                        lowestGroundHitY = hit.point.y;
                     }
                 }
 
