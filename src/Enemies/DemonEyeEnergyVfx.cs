@@ -277,15 +277,15 @@ namespace HolyBlade.Enemies
             // Renderer bounds are world-space boxes, so this estimate and the offsets below are in
             // world space.
             var bounds = GetVisualBounds();
-            var localCenter = bounds.center;
+            var headCenter = bounds.center;
             // The eye height is a fraction of the total bounds height. For example, bounds from
             // y=0 to y=2 with eyeHeight01 0.82 put the eyes at y=1.64 before eyeUpOffset is added.
-            localCenter.y = Mathf.Lerp(bounds.min.y, bounds.max.y, eyeHeight01);
+            headCenter.y = Mathf.Lerp(bounds.min.y, bounds.max.y, eyeHeight01);
 
             // The left eye (index 0) goes toward negative transform.right and the right eye toward
             // positive.
             var sideSign = eyeIndex == 0 ? -1f : 1f;
-            return localCenter +
+            return headCenter +
                    transform.right * (eyeHorizontalOffset * sideSign) +
                    transform.forward * eyeForwardOffset +
                    transform.up * eyeUpOffset;
